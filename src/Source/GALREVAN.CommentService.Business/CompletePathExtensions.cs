@@ -1,5 +1,4 @@
 using GALREVAN.Framework.Entities.Interfaces;
-using GALREVAN.Framework.Entities.Extensions;
 namespace GALREVAN.CommentService.Business
 {
     public static class CompletePathExtensions

@@ -5,7 +5,7 @@ using GALREVAN.Framework.Cache;
 using GALREVAN.Framework.Common;
 using GALREVAN.Framework.DB.Extensions;
 using GALREVAN.CommentService.PublicApis;
-using GALREVAN.Framework.Entities.Extensions;
+using GALREVAN.CommentService.Business;
 using LinqKit;
 using Microsoft.EntityFrameworkCore;
 namespace GALREVAN.Communication.Business
@@ -87,11 +87,11 @@ namespace GALREVAN.Communication.Business
         public virtual async Task FillCompletePathInfo(Guid applicationId, CommentEntity comment)
         {
             if (comment.ParentId == null)
-                ICompletePathEntityExtensions.FillCompletePathInfo(comment, null);
+                CompletePathExtensions.FillCompletePathInfo(comment, null);
             else
             {
                 CommentEntity parent = await this.FindAsync(applicationId, comment.ParentId.Value);
-                ICompletePathEntityExtensions.FillCompletePathInfo(comment, parent);
+                CompletePathExtensions.FillCompletePathInfo(comment, parent);
             }
         }
 
@@ -124,6 +124,7 @@ namespace GALREVAN.Communication.Business
                             throw new ArgumentException("CommentNotFound");
                         }
                         _dataContext.Comments.Remove(dj);
+                        InvalidCache(id);
                     }
                     await this._dataContext.SaveChangesAsync();
                     transaction.Commit();
