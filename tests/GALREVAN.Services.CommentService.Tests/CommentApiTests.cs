@@ -46,7 +46,10 @@ public class CommentApiTests : IClassFixture<CommentServiceFactory>
     public async Task PostAndFind()
     {
         var posted = await Post(new { message = "hello" });
+        var otherApplication = $"/api/{Guid.NewGuid()}/comments/{Id(posted)}";
+        Assert.Equal("null", await _client.GetStringAsync(otherApplication));
         Assert.Equal("hello", (await Get($"/{Id(posted)}")).GetProperty("message").GetString());
+        Assert.Equal("null", await _client.GetStringAsync(otherApplication));
     }
 
     [Fact]

@@ -44,7 +44,7 @@ namespace GALREVAN.Communication.Business
 
         public virtual async Task<CommentEntity> FindAsync(Guid applicationId, Guid id)
         {
-            var cacheKey = BuildCacheKey(id);
+            var cacheKey = BuildCacheKey(applicationId, id);
 
             return await _cacheService.GetOrCreate(cacheKey, async () =>
             {
@@ -80,7 +80,7 @@ namespace GALREVAN.Communication.Business
             }
 
             await this._dataContext.SaveChangesAsync();
-            InvalidCache(comment.Id);
+            InvalidCache(applicationId, comment.Id);
             return comment;
         }
 
@@ -106,7 +106,7 @@ namespace GALREVAN.Communication.Business
             this._dataContext.Comments.Remove(Comment);
 
             await this._dataContext.SaveChangesAsync();
-            InvalidCache(Comment.Id);
+            InvalidCache(applicationId, Comment.Id);
             return Comment;
         }
 
@@ -124,7 +124,7 @@ namespace GALREVAN.Communication.Business
                             throw new ArgumentException("CommentNotFound");
                         }
                         _dataContext.Comments.Remove(dj);
-                        InvalidCache(id);
+                        InvalidCache(applicationId, id);
                     }
                     await this._dataContext.SaveChangesAsync();
                     transaction.Commit();
@@ -180,16 +180,16 @@ namespace GALREVAN.Communication.Business
             }
             return expressionQuery;
         }
-        private void InvalidCache(Guid id)
+        private void InvalidCache(Guid applicationId, Guid id)
         {
-            var cacheKey = BuildCacheKey(id);
+            var cacheKey = BuildCacheKey(applicationId, id);
             var cacheMasterKey = BuildCacheMasterKey();
             _cacheService.Remove(cacheKey);
             _cacheService.Remove(cacheMasterKey);
         }
-        private string BuildCacheKey(Guid id)
+        private string BuildCacheKey(Guid applicationId, Guid id)
         {
-            return CachePrefix + id.ToString();
+            return CachePrefix + applicationId.ToString() + "-" + id.ToString();
         }
 
         private string BuildCacheMasterKey()
