@@ -100,7 +100,7 @@ namespace GALREVAN.Communication.Business
             var Comment = await this._dataContext.Comments.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
             if (Comment == null)
             {
-                throw new ArgumentException("CommentNotFound");
+                throw new ArgumentException(ICommentService.Message_CommentNotFound);
             }
 
             this._dataContext.Comments.Remove(Comment);
@@ -121,7 +121,7 @@ namespace GALREVAN.Communication.Business
                         var dj = await this._dataContext.Comments.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
                         if (dj == null)
                         {
-                            throw new ArgumentException("CommentNotFound");
+                            throw new ArgumentException(ICommentService.Message_CommentNotFound);
                         }
                         _dataContext.Comments.Remove(dj);
                         InvalidCache(applicationId, id);
