@@ -56,9 +56,9 @@ namespace GALREVAN.Communication.Business
         public virtual async Task<CommentEntity> SaveAsync(Guid applicationId, CommentEntity comment, Guid actorId)
         {
             var currentTime = DateTime.UtcNow;
-            var enEntity = await this._dataContext.Comments.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == comment.Id);
+            var existingComment = await this._dataContext.Comments.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == comment.Id);
 
-            if (enEntity == null)
+            if (existingComment == null)
             {
                 comment.Id = Guid.NewGuid();
                 comment.CreatedOnDate = currentTime;
@@ -70,13 +70,13 @@ namespace GALREVAN.Communication.Business
             }
             else
             {
-                enEntity.LastModifiedOnDate = currentTime;
-                enEntity.LastModifiedByUserId = actorId;
-                enEntity.Message = comment.Message;
+                existingComment.LastModifiedOnDate = currentTime;
+                existingComment.LastModifiedByUserId = actorId;
+                existingComment.Message = comment.Message;
 
-                enEntity.MetadataContentObjs = comment.MetadataContentObjs;
-                enEntity.TolalReply = comment.TolalReply;
-                await FillCompletePathInfo(applicationId, enEntity);
+                existingComment.MetadataContentObjs = comment.MetadataContentObjs;
+                existingComment.TolalReply = comment.TolalReply;
+                await FillCompletePathInfo(applicationId, existingComment);
             }
 
             await this._dataContext.SaveChangesAsync();
@@ -97,17 +97,17 @@ namespace GALREVAN.Communication.Business
 
         public virtual async Task<CommentEntity> DeleteAsync(Guid applicationId, Guid id)
         {
-            var Comment = await this._dataContext.Comments.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
-            if (Comment == null)
+            var comment = await this._dataContext.Comments.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
+            if (comment == null)
             {
                 throw new ArgumentException(ICommentService.Message_CommentNotFound);
             }
 
-            this._dataContext.Comments.Remove(Comment);
+            this._dataContext.Comments.Remove(comment);
 
             await this._dataContext.SaveChangesAsync();
-            InvalidCache(applicationId, Comment.Id);
-            return Comment;
+            InvalidCache(applicationId, comment.Id);
+            return comment;
         }
 
         public virtual async Task<bool> DeleteManyAsync(Guid applicationId, Guid[] deleteIds)
@@ -118,12 +118,12 @@ namespace GALREVAN.Communication.Business
                 {
                     foreach (var id in deleteIds)
                     {
-                        var dj = await this._dataContext.Comments.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
-                        if (dj == null)
+                        var comment = await this._dataContext.Comments.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
+                        if (comment == null)
                         {
                             throw new ArgumentException(ICommentService.Message_CommentNotFound);
                         }
-                        _dataContext.Comments.Remove(dj);
+                        _dataContext.Comments.Remove(comment);
                         InvalidCache(applicationId, id);
                     }
                     await this._dataContext.SaveChangesAsync();
