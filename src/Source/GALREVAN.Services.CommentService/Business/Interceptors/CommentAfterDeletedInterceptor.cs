@@ -33,12 +33,12 @@ namespace GALREVAN.CommentService.Business.Interceptors
             if (deletedComment.ParentId != null)
             {
                 var parent = await _commentRepository.FindAsync(applicationId, deletedComment.ParentId.Value);
-                var rs = await this._commentRepository.CountAsync(applicationId, new CommentQueryModel()
+                var totalReply = await this._commentRepository.CountAsync(applicationId, new CommentQueryModel()
                 {
                     ParentId = deletedComment.ParentId,
                     ObjectId = deletedComment.ObjectId
                 });
-                parent.TolalReply = rs;
+                parent.TolalReply = totalReply;
                 await _commentRepository.SaveAsync(applicationId, parent, actor.UserId);
             }
         }

@@ -34,12 +34,12 @@ namespace GALREVAN.CommentService.Business.Interceptors
             if (comment.ParentId != null)
             {
                 var parent = await _commentRepository.FindAsync(applicationId, comment.ParentId.Value);
-                var rs = await _commentRepository.CountAsync(applicationId, new CommentQueryModel()
+                var totalReply = await _commentRepository.CountAsync(applicationId, new CommentQueryModel()
                 {
                     ParentId = comment.ParentId,
                     ObjectId = comment.ObjectId
                 });
-                parent.TolalReply = rs;
+                parent.TolalReply = totalReply;
                 await _commentRepository.SaveAsync(applicationId, parent, actor.UserId);
             }
         }
